@@ -286,7 +286,7 @@ DEV_FDU05=0x06,
         internal static extern int SGFPM_Terminate(IntPtr handle);
 
         [DllImport("sgfplib", EntryPoint = "SGFPM_EnumerateDevice")]
-        internal static extern int SGFPM_EnumerateDevice(IntPtr handle, ref int count, [Out] SGFPMDeviceList[] dlist);
+        internal static extern int SGFPM_EnumerateDevice(IntPtr handle, ref int count, [Out] tagSGDeviceList[] dlist);
 
         [DllImport("sgfplib", EntryPoint = "SGFPM_OpenDevice")]
         internal static extern int SGFPM_OpenDevice(IntPtr handle, int device_id);
@@ -511,11 +511,21 @@ DEV_FDU05=0x06,
         {
             if (mSGFPM != IntPtr.Zero)
             {
-                // A fresh ten-slot array is handed to the native enumerator on every call,
-                // replacing any earlier results; m_NumberOfDevice is passed by reference and
-                // updated by the call.
+                // A fresh ten-slot array of the native layout is handed to the enumerator on every
+                // call; m_NumberOfDevice is passed by reference and updated by the call, and the
+                // filled records replace any earlier results in m_EnumDevices.
+                tagSGDeviceList[] devices = new tagSGDeviceList[10];
+                int Result = SGFPM_EnumerateDevice(mSGFPM, ref m_NumberOfDevice, devices);
                 m_EnumDevices = new SGFPMDeviceList[10];
-                return SGFPM_EnumerateDevice(mSGFPM, ref m_NumberOfDevice, m_EnumDevices);
+                for (int i = 0; i < m_NumberOfDevice; i++)
+                {
+                    m_EnumDevices[i] = new SGFPMDeviceList();
+                    m_EnumDevices[i].DevName = (SGFPMDeviceName)devices[i].DevName;
+                    m_EnumDevices[i].DevID = devices[i].DevID;
+                    m_EnumDevices[i].DevType = devices[i].DevType;
+                    System.Text.Encoding.ASCII.GetBytes(devices[i].DevSN, 0, devices[i].DevSN.Length, m_EnumDevices[i].DevSN, 0);
+                }
+                return Result;
             }
             return (int)SGFPMError.ERROR_CREATION_FAILED;
 
