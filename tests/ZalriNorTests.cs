@@ -168,7 +168,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CancelCaptureEndsWaitForFinger()
+        public void CancelCaptureEndsWaitForFingerAsFailure()
         {
             TorraNor scanner = Scanner("/nonexistent/finger.pgm");
             Stopwatch watch = Stopwatch.StartNew();
@@ -180,8 +180,7 @@ namespace Tests
             byte[] image = null;
             int width = 0, height = 0;
 
-            scanner.captureFP(20000, ref image, ref width, ref height);
-
+            Assert.True(scanner.captureFP(20000, ref image, ref width, ref height) < 0);
             Assert.True(watch.ElapsedMilliseconds < 5000);
             Assert.Null(image);
         }

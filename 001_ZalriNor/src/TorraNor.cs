@@ -358,6 +358,7 @@ namespace ZalriNor
                                                             ref isoTemplateTempBuffSizeMem);
             if (csdRet != CSD200Wrapper.ReturnCodes.CG4_STATUS_OK)
             {
+                CSD200Wrapper.CG4_Controls_SetLEDs(CSD200Wrapper.CG4LedType.CG4_LED_EXTEND, 0);
                 m_dstArray = null;
             }
             else
@@ -385,7 +386,9 @@ namespace ZalriNor
                     int capRes = WaitHandle.WaitAny(waitHandles, captureTimeOut);
                     CSD200Wrapper.CG4_Controls_SetLEDs(CSD200Wrapper.CG4LedType.CG4_LED_EXTEND, 0);
 
-                    nRetCode = Convert.ToInt32(csdRet);
+                    // A cancel, deinitialize or detach also ends the wait, but leaves no image, so
+                    // the capture fails.
+                    nRetCode = m_dstArray != null ? Convert.ToInt32(csdRet) : -1;
 
                     // On timeout the device capture is aborted and any partial image is dropped,
                     // so the caller gets a null buffer and ERROR_TIMEOUT.
@@ -702,8 +705,9 @@ namespace ZalriNor
             try
             {
                 int lnArraySize = (int)(image.Width * image.Height);
-                // Wait for 200 ms and send preview
-                captureCompleteEvent.WaitOne(200);
+                // Wait for 200 ms and send preview; a sleep, so the capture's signal is left to
+                // captureFP.
+                Thread.Sleep(200);
                 {
                     // Each preview gets its own array, so handlers may keep it after this callback
                     // returns.
