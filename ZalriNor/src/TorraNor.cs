@@ -64,8 +64,8 @@ namespace ZalriNor
 
             // Created once per instance and reused for every registration, so native code always
             // receives the same live delegates.
-            _CallbackDeviceConnectedDelegate = new CSD200Wrapper.CG4_CallbackDeviceIsConnected(DeviceConncetedFunc);
-            _CallbackResultImageDelegate = new CSD200Wrapper.CG4_CallbackResultImage(UserResultFuc);
+            _CallbackDeviceConnectedDelegate = new CSD200Wrapper.CG4_CallbackDeviceIsConnected(DeviceConnectedFunc);
+            _CallbackResultImageDelegate = new CSD200Wrapper.CG4_CallbackResultImage(UserResultFunc);
             _CallbackPreviewImageDelegate = new CSD200Wrapper.CG4_CallbackPreviewImage(UserPreviewFunc);
 
         }
@@ -380,7 +380,7 @@ namespace ZalriNor
                     captureCompleteEvent.Reset();
                     
                      // Run user function in another thread
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(UserTakingFuc), waitHandles[0]);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(UserTakingFunc), waitHandles[0]);
                     // WaitAny returns 0 when the result callback sets the event, or
                     // WaitHandle.WaitTimeout (0x102, 258) when captureTimeOut elapses first.
                     int capRes = WaitHandle.WaitAny(waitHandles, captureTimeOut);
@@ -412,7 +412,7 @@ namespace ZalriNor
             }
 
             return nRetCode;
-        }//End of Capture()
+        }//End of captureFP()
 
         public void BeginCapture()
         {
@@ -543,12 +543,12 @@ namespace ZalriNor
             CSD200Wrapper.CG4_Controls_SetLEDs(CSD200Wrapper.CG4LedType.CG4_LED_EXTEND, 0);
             return Convert.ToInt32(CSD200Wrapper.CG4_Capture_Abort());
 
-        }//End of Abort()
+        }//End of cancelCapture()
         
-        private void UserTakingFuc(object pContext)
+        private void UserTakingFunc(object pContext)
         {
            
-        }//End of UserTakingFuc()
+        }//End of UserTakingFunc()
 
         /// <summary>
         /// Function for getting the 8 bit gray scale bitmap image from the 
@@ -615,9 +615,9 @@ namespace ZalriNor
                 nTopReSize -= W;
             }
 
-        }//End of FlipRowImageBottomUp()
+        }//End of FlipRawImageBottomUp()
 
-        private void DeviceConncetedFunc(object Context, bool bIsExist)
+        private void DeviceConnectedFunc(object Context, bool bIsExist)
         {
             try
             {
@@ -649,11 +649,11 @@ namespace ZalriNor
 
         /// Function for getting the Callback image buffer
         /// 
-        private void UserResultFuc(object pContext,
+        private void UserResultFunc(object pContext,
                                            int imageStatus,
                                            CSD200Wrapper.ImageData image,
                                            CSD200Wrapper.CG4ImageType imageType,
-                                           int detectedOdbjects)
+                                           int detectedObjects)
         {
 
             try
@@ -698,7 +698,7 @@ namespace ZalriNor
 
             }
 
-        }//End of UserResultFuc()
+        }//End of UserResultFunc()
 
         private void UserPreviewFunc(object pContext, CSD200Wrapper.ImageData image)
         {
