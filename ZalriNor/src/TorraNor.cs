@@ -382,7 +382,7 @@ namespace ZalriNor
                      // Run user function in another thread
                     ThreadPool.QueueUserWorkItem(new WaitCallback(UserTakingFunc), waitHandles[0]);
                     // WaitAny returns 0 when the result callback sets the event, or
-                    // WaitHandle.WaitTimeout (0x102, 258) when captureTimeOut elapses first.
+                    // WaitHandle.WaitTimeout when captureTimeOut elapses first.
                     int capRes = WaitHandle.WaitAny(waitHandles, captureTimeOut);
                     CSD200Wrapper.CG4_Controls_SetLEDs(CSD200Wrapper.CG4LedType.CG4_LED_EXTEND, 0);
 
@@ -392,7 +392,7 @@ namespace ZalriNor
 
                     // On timeout the device capture is aborted and any partial image is dropped,
                     // so the caller gets a null buffer and ERROR_TIMEOUT.
-                    if (capRes == 0x102)
+                    if (capRes == WaitHandle.WaitTimeout)
                     {
                         CSD200Wrapper.CG4_Capture_Abort();
                         m_dstArray = null;
@@ -663,10 +663,10 @@ namespace ZalriNor
 
                 // Dimensions come from the device and replace the 320 x 480 defaults set in the
                 // constructor.
-                m_Width = (int)image.Width;
-                m_Height = (int)image.Height;
+                m_Width = image.Width;
+                m_Height = image.Height;
 
-                int lnArraySize = (int)(image.Width * image.Height);
+                int lnArraySize = image.Width * image.Height;
 
                 // captureFP clears m_dstArray before each capture, so a new array sized to this
                 // image is made here.
@@ -684,7 +684,7 @@ namespace ZalriNor
                 CSD200Wrapper.CG4_Controls_SetLEDs(CSD200Wrapper.CG4LedType.CG4_LED_EXTEND, 0);
 
                 //This function for flipping the Image.
-                FlipRawImageBottomUp(m_dstArray, (int)image.Width, (int)image.Height);
+                FlipRawImageBottomUp(m_dstArray, image.Width, image.Height);
 
                 // Wakes the WaitAny in captureFP; this is the only success path that ends the wait
                 // early.
@@ -704,7 +704,7 @@ namespace ZalriNor
         {
             try
             {
-                int lnArraySize = (int)(image.Width * image.Height);
+                int lnArraySize = image.Width * image.Height;
                 // Wait for 200 ms and send preview; a sleep, so the capture's signal is left to
                 // captureFP.
                 Thread.Sleep(200);
@@ -717,12 +717,12 @@ namespace ZalriNor
                     Marshal.Copy(image.Buffer, dstArray, 0, lnArraySize);
 
                     //This function for flipping the Image.
-                    FlipRawImageBottomUp(dstArray, (int)image.Width, (int)image.Height);
+                    FlipRawImageBottomUp(dstArray, image.Width, image.Height);
 
                     // Preview frames always report status 0, complete false and no template, with
                     // a fixed quality of 60 and NFIQ 3, which match the mapping used in
                     // BeginCapture.
-                    OnCallHandler(dstArray, (int)image.Height, (int)image.Width, 0, "", false, null, 60, 3);
+                    OnCallHandler(dstArray, image.Height, image.Width, 0, "", false, null, 60, 3);
                 }
             }
             catch (Exception)
