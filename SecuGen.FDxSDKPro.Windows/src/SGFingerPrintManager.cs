@@ -301,7 +301,7 @@ DEV_FDU05=0x06,
         internal static extern int SGFPM_SetBrightness(IntPtr handle, int brightness);
 
         [DllImport("sgfplib", EntryPoint = "SGFPM_SetAutoOnIRLedTouchOn")]
-        internal static extern int SGFPM_SetAutoOnIRLedTouchOn(IntPtr handle, bool iRLed, bool tocuhOn);
+        internal static extern int SGFPM_SetAutoOnIRLedTouchOn(IntPtr handle, bool iRLed, bool touchOn);
 
         [DllImport("sgfplib", EntryPoint = "SGFPM_CloseDevice")]
         internal static extern int SGFPM_CloseDevice(IntPtr handle);
@@ -395,7 +395,7 @@ DEV_FDU05=0x06,
         /// Native handle created in the constructor; zero means creation failed, and every method
         /// checks it before calling into the library.
         /// </summary>
-        private IntPtr mSGFPM = (System.IntPtr) 0;
+        private IntPtr mSGFPM = IntPtr.Zero;
         private SGFPMDeviceList[] m_EnumDevices;
         private int m_NumberOfDevice;
 
@@ -405,8 +405,7 @@ DEV_FDU05=0x06,
         /// </summary>
         public SGFingerPrintManager()
         {
-            int Result = 0;
-            Result = SGFPM_Create(ref mSGFPM);
+            int Result = SGFPM_Create(ref mSGFPM);
             if (Result != (int)SGFPMError.ERROR_NONE)
             {
                 MessageBox.Show("Error Can not create FingerprintManager Object");
@@ -428,22 +427,18 @@ DEV_FDU05=0x06,
 
         public int CloseDevice()
         {
-            int Result = (int)SGFPMError.ERROR_NONE;
             if (mSGFPM == IntPtr.Zero)
                 return (int)SGFPMError.ERROR_CREATION_FAILED;
 
-            Result = SGFPM_CloseDevice(mSGFPM);
-            return Result;
+            return SGFPM_CloseDevice(mSGFPM);
         }
 
         public int Configure(int hwnd)
         {
-            int Result = (int)SGFPMError.ERROR_NONE;
             if (mSGFPM == IntPtr.Zero)
                 return (int)SGFPMError.ERROR_CREATION_FAILED;
 
-            Result = SGFPM_Configure(mSGFPM, hwnd);
-            return Result;
+            return SGFPM_Configure(mSGFPM, hwnd);
         }
 
         /// <summary>
@@ -454,17 +449,14 @@ DEV_FDU05=0x06,
         {
             if (mSGFPM == IntPtr.Zero)
                 return (int)SGFPMError.ERROR_CREATION_FAILED;
-            int Result;
 
             tagSGFingerInfo sgFinger;
-            sgFinger.FingerNumber = (Int16)(int)SGFPMFingerPosition.FINGPOS_UK;
+            sgFinger.FingerNumber = (Int16)SGFPMFingerPosition.FINGPOS_UK;
             sgFinger.ViewNumber = 0;
             sgFinger.ImpressionType = 0;
             sgFinger.ImageQuality = 0;
 
-            Result = SGFPM_CreateTemplate(mSGFPM, ref sgFinger, rawImage, minTemplate); 
-
-            return Result;
+            return SGFPM_CreateTemplate(mSGFPM, ref sgFinger, rawImage, minTemplate);
         }
 
         /// <summary>
@@ -474,26 +466,23 @@ DEV_FDU05=0x06,
         {
             if (mSGFPM == IntPtr.Zero)
                 return (int)SGFPMError.ERROR_CREATION_FAILED;
-            int Result;
 
             tagSGFingerInfo sgFinger;
-            sgFinger.FingerNumber = (Int16)(int)SGFPMFingerPosition.FINGPOS_UK;
+            sgFinger.FingerNumber = (Int16)SGFPMFingerPosition.FINGPOS_UK;
             sgFinger.ViewNumber = 0;
             sgFinger.ImpressionType = 0;
             sgFinger.ImageQuality = 0;
 
             if (fingerInfo != null)
             {
-                // Each field is narrowed to Int16 to match the native finger-info struct.
+                // The finger position is narrowed to Int16 to match the native finger-info struct.
                 sgFinger.FingerNumber = (Int16)fingerInfo.FingerNumber;
-                sgFinger.ImpressionType = (Int16)fingerInfo.ImpressionType;
-                sgFinger.ImageQuality = (Int16)fingerInfo.ImageQuality;
-                sgFinger.ViewNumber = (Int16)fingerInfo.ViewNumber;
+                sgFinger.ImpressionType = fingerInfo.ImpressionType;
+                sgFinger.ImageQuality = fingerInfo.ImageQuality;
+                sgFinger.ViewNumber = fingerInfo.ViewNumber;
             }
 
-            Result = SGFPM_CreateTemplate(mSGFPM, ref sgFinger, rawImage, minTemplate);
-
-            return Result;
+            return SGFPM_CreateTemplate(mSGFPM, ref sgFinger, rawImage, minTemplate);
         }
 
         /// <summary>
@@ -502,8 +491,7 @@ DEV_FDU05=0x06,
         /// </summary>
         public int EnableAutoOnEvent([MarshalAs(UnmanagedType.U1)] Boolean enable, int hwnd)
         {
-            int Result = SGFPM_EnableAutoOnEvent(mSGFPM, enable, hwnd, mSGFPM);
-            return Result;
+            return SGFPM_EnableAutoOnEvent(mSGFPM, enable, hwnd, mSGFPM);
 
         }
 
@@ -588,14 +576,13 @@ DEV_FDU05=0x06,
 
         public int GetDeviceInfo(SGFPMDeviceInfoParam pInfo)
         {
-            int Result = (int)SGFPMError.ERROR_NONE;
             tagSGDeviceInfoParam info = new tagSGDeviceInfoParam();
             if (mSGFPM == IntPtr.Zero)
                 return (int)SGFPMError.ERROR_CREATION_FAILED;
 
             // Fields are copied back even when the native call fails, so on error the caller's
             // object holds the zero defaults of a new struct and a null DeviceSN.
-            Result = SGFPM_GetDeviceInfo(mSGFPM, ref info);
+            int Result = SGFPM_GetDeviceInfo(mSGFPM, ref info);
 
             pInfo.Brightness = info.Brightness;
             pInfo.ComPort = info.ComPort;
